@@ -210,6 +210,11 @@ namespace BrameRio.View
             new Oprogramie() { Owner = this }.ShowDialog();
         }
 
+        private void Nawigacja_Click(object sender, RoutedEventArgs e)
+        {
+            new NawigacjaWindow() { Owner = this }.ShowDialog();
+        }
+
         private void timer_Tick(object sender, EventArgs e)
         {
             // Reapplying the interval lets a changed Odswiezanie setting take effect from the next
@@ -344,6 +349,8 @@ namespace BrameRio.View
                         plotterPraca.AddLineGraph(zrodlo, kolory[i], 30);
                         plotterPraca.LegendVisible = false;
                         SprezarkaPracuje[i] = true;
+                        if (NowaPracaSprezarkiHandler != null)
+                            NowaPracaSprezarkiHandler(zrodlo, i);
                     }
 
                     // Peek is the source of the current run. The Y value i + 1 puts the compressor
