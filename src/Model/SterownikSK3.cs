@@ -625,7 +625,7 @@ namespace BrameRio.Model
         {
             // spróbuj otworzyć port szeregowy
             ModbusResult result = modbus.OtworzPolaczenie(Konfiguracja.PortSzeregowy, Konfiguracja.Baudrate);
-            if(result != ModbusResult.Success)
+            if(result != ModbusResult.OK)
             {
                 Wiadomosc = "Błąd otwarcia portu szeregowego";
                 return false;
@@ -634,7 +634,7 @@ namespace BrameRio.Model
             int ServerID;
             // port szeregowy został otworzony, sprawdź czy odpowiada sterownik SK3
             result = modbus.ReportServerID((byte)Konfiguracja.IDmodbus, out ServerID);
-            if (result != ModbusResult.Success)
+            if (result != ModbusResult.OK)
             {
                 modbus.ZakonczPolaczenie();
                 Wiadomosc = "Wystąpił błąd w komunikacji z urządzeniem: " + Modbus.ModbusResultToString(result);
@@ -678,15 +678,15 @@ namespace BrameRio.Model
             ushort[] Tmp_3 = new ushort[3];
 
             Wynik = modbus.ReadHoldingRegisters((byte)Konfiguracja.IDmodbus, 0, 10, ref Tmp_10);
-            if (Wynik != ModbusResult.Success)
+            if (Wynik != ModbusResult.OK)
                 return Wynik;
 
             Wynik = modbus.ReadHoldingRegisters((byte)Konfiguracja.IDmodbus, 10, 10, ref Tmp_10_2);
-            if (Wynik != ModbusResult.Success)
+            if (Wynik != ModbusResult.OK)
                 return Wynik;
 
             Wynik = modbus.ReadHoldingRegisters((byte)Konfiguracja.IDmodbus, 33, 3, ref Tmp_3);
-            if (Wynik != ModbusResult.Success)
+            if (Wynik != ModbusResult.OK)
                 return Wynik;
 
             Array.Copy(Tmp_10, 0, Rejestry, 0, 10);
@@ -752,11 +752,11 @@ namespace BrameRio.Model
             ushort[] Tmp_5 = new ushort[5];
 
             Wynik = modbus.ReadHoldingRegisters((byte)Konfiguracja.IDmodbus, 100, 10, ref Tmp_10);
-            if (Wynik != ModbusResult.Success)
+            if (Wynik != ModbusResult.OK)
                 return Wynik;
 
             Wynik = modbus.ReadHoldingRegisters((byte)Konfiguracja.IDmodbus, 110, 5, ref Tmp_5);
-            if (Wynik != ModbusResult.Success)
+            if (Wynik != ModbusResult.OK)
                 return Wynik;
 
             Array.Copy(Tmp_10, 0, Rejestry, 0, 10);
@@ -836,19 +836,19 @@ namespace BrameRio.Model
             ushort[] Tmp_10_4 = new ushort[10];
 
             Wynik = modbus.ReadHoldingRegisters((byte)Konfiguracja.IDmodbus, 200, 10, ref Tmp_10_1);
-            if (Wynik != ModbusResult.Success)
+            if (Wynik != ModbusResult.OK)
                 return Wynik;
 
             Wynik = modbus.ReadHoldingRegisters((byte)Konfiguracja.IDmodbus, 210, 10, ref Tmp_10_2);
-            if (Wynik != ModbusResult.Success)
+            if (Wynik != ModbusResult.OK)
                 return Wynik;
 
             Wynik = modbus.ReadHoldingRegisters((byte)Konfiguracja.IDmodbus, 220, 10, ref Tmp_10_3);
-            if (Wynik != ModbusResult.Success)
+            if (Wynik != ModbusResult.OK)
                 return Wynik;
 
             Wynik = modbus.ReadHoldingRegisters((byte)Konfiguracja.IDmodbus, 230, 10, ref Tmp_10_4);
-            if (Wynik != ModbusResult.Success)
+            if (Wynik != ModbusResult.OK)
                 return Wynik;
 
 
@@ -931,18 +931,18 @@ namespace BrameRio.Model
                 if ((i == 10) || (i == 17)) // rejestrów 10. i 17. nie zapisujemy
                     continue;
                 // Each register gets one retry before it is counted as failed.
-                if(modbus.WriteSingleRegister((byte)Konfiguracja.IDmodbus, (ushort)i, Rejestry[i]) != ModbusResult.Success)
+                if(modbus.WriteSingleRegister((byte)Konfiguracja.IDmodbus, (ushort)i, Rejestry[i]) != ModbusResult.OK)
                 {
-                    if (modbus.WriteSingleRegister((byte)Konfiguracja.IDmodbus, (ushort)i, Rejestry[i]) != ModbusResult.Success)
+                    if (modbus.WriteSingleRegister((byte)Konfiguracja.IDmodbus, (ushort)i, Rejestry[i]) != ModbusResult.OK)
                         BledneZapisy++;
                 }
             }
 
             for (int i = 33; i < 36; i++)
             {
-                if (modbus.WriteSingleRegister((byte)Konfiguracja.IDmodbus, (ushort)i, Rejestry[i]) != ModbusResult.Success)
+                if (modbus.WriteSingleRegister((byte)Konfiguracja.IDmodbus, (ushort)i, Rejestry[i]) != ModbusResult.OK)
                 {
-                    if (modbus.WriteSingleRegister((byte)Konfiguracja.IDmodbus, (ushort)i, Rejestry[i]) != ModbusResult.Success)
+                    if (modbus.WriteSingleRegister((byte)Konfiguracja.IDmodbus, (ushort)i, Rejestry[i]) != ModbusResult.OK)
                         BledneZapisy++;
                 }
             }
@@ -979,7 +979,7 @@ namespace BrameRio.Model
 
             for (int i = 0; i < Wylaczenia.Length; i++)
             {
-                if (modbus.WriteSingleRegister((byte)Konfiguracja.IDmodbus, (ushort)(200 + i), Wylaczenia[i]) != ModbusResult.Success)
+                if (modbus.WriteSingleRegister((byte)Konfiguracja.IDmodbus, (ushort)(200 + i), Wylaczenia[i]) != ModbusResult.OK)
                 {
                     BledneZapisy++;
                 }

@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace BrameRio
+{
+    /// <summary>
+    /// Aplikacja: otwiera MainWindow, które przed sobą sprawdza licencję
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}
