@@ -48,6 +48,9 @@ namespace BrameRio.Model
             }
         }
 
+        /// <summary>
+        /// Zamyka port, jeżeli jest otwarty
+        /// </summary>
         public void ZakonczPolaczenie()
         {
             if (port != null)

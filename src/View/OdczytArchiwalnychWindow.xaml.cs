@@ -44,7 +44,7 @@ namespace BrameRio.View
                 Wczytaj(dialog.FileName);
                 Title = "Dane archiwalne - " + Path.GetFileName(dialog.FileName);
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 MessageBox.Show("Plik nie zawiera pomiarów zapisanych przez program", "Odczyt archiwalnych", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 Close();
