@@ -214,7 +214,7 @@ namespace BrameRio.Model
         /// <summary>
         /// Dopisuje CRC-16 Modbus na dwóch ostatnich bajtach ramki, młodszy bajt pierwszy
         /// </summary>
-        private static void DopiszCRC(byte[] ramka)
+        internal static void DopiszCRC(byte[] ramka)
         {
             ushort crc = ObliczCRC(ramka, ramka.Length - 2);
             ramka[ramka.Length - 2] = (byte)crc;

@@ -123,7 +123,7 @@ namespace Microsoft.Research.DynamicDataDisplayM10
             AxisBase horizontal = mainHorizontalAxis ?? defaultAxis;
             foreach (double x in horizontal.Ticks(visible.Left, visible.Right))
             {
-                double screenX = area.Left + (x - visible.X) / visible.Width * area.Width;
+                double screenX = ToScreen(new Point(x, visible.Y), visible, area).X;
                 dc.DrawLine(tickPen, new Point(screenX, area.Top), new Point(screenX, area.Bottom));
                 FormattedText text = Text(horizontal.Label(x), pixelsPerDip);
                 dc.DrawText(text, new Point(screenX - text.Width / 2, area.Bottom + 4));
@@ -131,7 +131,7 @@ namespace Microsoft.Research.DynamicDataDisplayM10
             AxisBase vertical = mainVerticalAxis ?? defaultAxis;
             foreach (double y in vertical.Ticks(visible.Top, visible.Bottom))
             {
-                double screenY = area.Bottom - (y - visible.Y) / visible.Height * area.Height;
+                double screenY = ToScreen(new Point(visible.X, y), visible, area).Y;
                 dc.DrawLine(tickPen, new Point(area.Left, screenY), new Point(area.Right, screenY));
                 FormattedText text = Text(vertical.Label(y), pixelsPerDip);
                 dc.DrawText(text, new Point(area.Left - text.Width - 4, screenY - text.Height / 2));
@@ -146,9 +146,7 @@ namespace Microsoft.Research.DynamicDataDisplayM10
                     bool first = true;
                     foreach (Point point in graph.DataSource.GetPoints())
                     {
-                        Point screen = new Point(
-                            area.Left + (point.X - visible.X) / visible.Width * area.Width,
-                            area.Bottom - (point.Y - visible.Y) / visible.Height * area.Height);
+                        Point screen = ToScreen(point, visible, area);
                         if (first)
                         {
                             context.BeginFigure(screen, false, false);
@@ -164,6 +162,16 @@ namespace Microsoft.Research.DynamicDataDisplayM10
                 dc.DrawGeometry(null, new Pen(new SolidColorBrush(graph.Color), graph.Thickness), line);
             }
             dc.Pop();
+        }
+
+        /// <summary>
+        /// Where a point of the visible data rectangle stands in the drawing area.
+        /// </summary>
+        private static Point ToScreen(Point point, Rect visible, Rect area)
+        {
+            return new Point(
+                area.Left + (point.X - visible.X) / visible.Width * area.Width,
+                area.Bottom - (point.Y - visible.Y) / visible.Height * area.Height);
         }
 
         private FormattedText Text(string text, double pixelsPerDip)

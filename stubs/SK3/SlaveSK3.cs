@@ -160,9 +160,7 @@ namespace SK3
             frame[0] = address;
             frame[1] = function;
             Array.Copy(data, 0, frame, 2, data.Length);
-            ushort crc = Modbus.ObliczCRC(frame, frame.Length - 2);
-            frame[frame.Length - 2] = (byte)crc;
-            frame[frame.Length - 1] = (byte)(crc >> 8);
+            Modbus.DopiszCRC(frame);
             return frame;
         }
     }

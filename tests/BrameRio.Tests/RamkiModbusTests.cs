@@ -49,9 +49,7 @@ namespace BrameRio.Tests
         {
             byte[] pelna = new byte[ramka.Length + 2];
             Array.Copy(ramka, pelna, ramka.Length);
-            ushort crc = Modbus.ObliczCRC(ramka, ramka.Length);
-            pelna[ramka.Length] = (byte)crc;
-            pelna[ramka.Length + 1] = (byte)(crc >> 8);
+            Modbus.DopiszCRC(pelna);
             return pelna;
         }
 
