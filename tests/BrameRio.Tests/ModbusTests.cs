@@ -35,56 +35,40 @@ namespace BrameRio.Tests
     /// <summary>
     /// The Modbus master against the SK3 stand-in, as SterownikSK3 uses it.
     /// </summary>
-    public class ModbusTests : IClassFixture<StanowiskoSK3>
+    public sealed class ModbusTests : IClassFixture<StanowiskoSK3>, IDisposable
     {
         private readonly StanowiskoSK3 stanowisko;
+        private readonly Modbus modbus = new Modbus();
 
         public ModbusTests(StanowiskoSK3 stanowisko)
         {
             this.stanowisko = stanowisko;
+            Assert.Equal(ModbusResult.OK, modbus.OtworzPolaczenie(stanowisko.Linia.KoniecB, 9600));
         }
 
-        private Modbus Polacz()
+        public void Dispose()
         {
-            Modbus modbus = new Modbus();
-            Assert.Equal(ModbusResult.OK, modbus.OtworzPolaczenie(stanowisko.Linia.KoniecB, 9600));
-            return modbus;
+            modbus.ZakonczPolaczenie();
         }
 
         [Fact]
         public void PolaczenieRozpoznajeSK3()
         {
-            Modbus modbus = Polacz();
-            try
-            {
-                int serverId;
-                Assert.Equal(ModbusResult.OK, modbus.ReportServerID(StanowiskoSK3.Adres, out serverId));
-                Assert.Equal(Constants.SK3ID, serverId);
-            }
-            finally
-            {
-                modbus.ZakonczPolaczenie();
-            }
+            int serverId;
+            Assert.Equal(ModbusResult.OK, modbus.ReportServerID(StanowiskoSK3.Adres, out serverId));
+            Assert.Equal(Constants.SK3ID, serverId);
         }
 
         [Fact]
         public void ZapisaneRejestryWracajaWJednymOdczycie()
         {
-            Modbus modbus = Polacz();
-            try
-            {
-                ushort[] progi = { 71, 66, 61, 56 };
-                for (int i = 0; i < progi.Length; i++)
-                    Assert.Equal(ModbusResult.OK, modbus.WriteSingleRegister(StanowiskoSK3.Adres, (ushort)(13 + i), progi[i]));
+            ushort[] progi = { 71, 66, 61, 56 };
+            for (int i = 0; i < progi.Length; i++)
+                Assert.Equal(ModbusResult.OK, modbus.WriteSingleRegister(StanowiskoSK3.Adres, (ushort)(13 + i), progi[i]));
 
-                ushort[] rejestry = new ushort[4];
-                Assert.Equal(ModbusResult.OK, modbus.ReadHoldingRegisters(StanowiskoSK3.Adres, 13, 4, ref rejestry));
-                Assert.Equal(progi, rejestry);
-            }
-            finally
-            {
-                modbus.ZakonczPolaczenie();
-            }
+            ushort[] rejestry = new ushort[4];
+            Assert.Equal(ModbusResult.OK, modbus.ReadHoldingRegisters(StanowiskoSK3.Adres, 13, 4, ref rejestry));
+            Assert.Equal(progi, rejestry);
         }
 
         [Fact]
@@ -94,17 +78,9 @@ namespace BrameRio.Tests
             Assert.Equal(ModbusResult.PortNieJestOtwarty, new Modbus().ReadHoldingRegisters(StanowiskoSK3.Adres, 0, 1, ref rejestry));
             Assert.Equal(ModbusResult.BladOtwarciaPortu, new Modbus().OtworzPolaczenie(stanowisko.Linia.KoniecB + "-brak", 9600));
 
-            Modbus modbus = Polacz();
-            try
-            {
-                int serverId;
-                Assert.Equal(ModbusResult.TimeoutOdebrania, modbus.ReportServerID(StanowiskoSK3.Adres + 1, out serverId));
-                Assert.Equal(ModbusResult.BlednyAdresRejestru, modbus.ReadHoldingRegisters(StanowiskoSK3.Adres, 36, 1, ref rejestry));
-            }
-            finally
-            {
-                modbus.ZakonczPolaczenie();
-            }
+            int serverId;
+            Assert.Equal(ModbusResult.TimeoutOdebrania, modbus.ReportServerID(StanowiskoSK3.Adres + 1, out serverId));
+            Assert.Equal(ModbusResult.BlednyAdresRejestru, modbus.ReadHoldingRegisters(StanowiskoSK3.Adres, 36, 1, ref rejestry));
         }
     }
 }
