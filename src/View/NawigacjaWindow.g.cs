@@ -44,7 +44,7 @@ namespace BrameRio.View {
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/BrameRio;component/view/nawigacja.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/BrameRio;component/view/nawigacjawindow.xaml", System.UriKind.Relative);
             
             #line 1 "..\..\..\..\View\NawigacjaWindow.xaml"
             System.Windows.Application.LoadComponent(this, resourceLocater);
