@@ -11,11 +11,11 @@ namespace BrameRio.View
         public UstawieniaProgramu()
         {
             InitializeComponent();         
-            DataContext = this;
             ModelS1 = Konfiguracja.ModelS1;
             ModelS2 = Konfiguracja.ModelS2;
             ModelS3 = Konfiguracja.ModelS3;
             ModelS4 = Konfiguracja.ModelS4;
+            DataContext = this;
             chbxArchPomiary.IsChecked = Konfiguracja.ArchPomiary;
             chbxArchAlarm.IsChecked = Konfiguracja.ArchAlarmy;
         }
