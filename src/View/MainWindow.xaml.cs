@@ -431,7 +431,14 @@ namespace BrameRio.View
             if (dialog.ShowDialog().GetValueOrDefault(false))
             {
                 string sciezka = dialog.FileName;
-                ZapiszPlikCSV(sciezka);
+                try
+                {
+                    ZapiszPlikCSV(sciezka);
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    MessageBox.Show("Wystąpił błąd: " + ex.Message, "Zapis danych", MessageBoxButton.OK, MessageBoxImage.Hand);
+                }
             }
         }
 

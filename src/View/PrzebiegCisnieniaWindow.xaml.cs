@@ -65,7 +65,14 @@ namespace BrameRio.View
             if (result == true)
             {
                 string sciezka = saveFileDialog.FileName;
-                ZapiszPlikCSV(wykres, sciezka);
+                try
+                {
+                    ZapiszPlikCSV(wykres, sciezka);
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    MessageBox.Show("Wystąpił błąd: " + ex.Message, "Zapis danych", MessageBoxButton.OK, MessageBoxImage.Hand);
+                }
             }
         }
 
