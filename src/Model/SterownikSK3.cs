@@ -557,9 +557,9 @@ namespace BrameRio.Model
         public int RejestrAlarmu
         {
             get { return _RejestrAlarmu; }
-            // StatusString and KolorPomiaru are computed from this register, so they are
-            // re-notified here.
-            set { _RejestrAlarmu = value; NotifyPropertyChanged(); NotifyPropertyChanged("StatusString"); NotifyPropertyChanged("KolorPomiaru"); }
+            // StatusString, KolorPomiaru and CisnienieString are computed from this register, so
+            // they are re-notified here.
+            set { _RejestrAlarmu = value; NotifyPropertyChanged(); NotifyPropertyChanged("StatusString"); NotifyPropertyChanged("KolorPomiaru"); NotifyPropertyChanged("CisnienieString"); }
         }
 
         /// <summary>
