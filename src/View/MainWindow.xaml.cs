@@ -186,6 +186,7 @@ namespace BrameRio.View
         {
             PracaSprezarekWindow okno = new PracaSprezarekWindow(PracaSprezarki, PracaSprezarkiArch);
             NowaPracaSprezarkiHandler += okno.PojawilSieNowyWykres;
+            okno.Closed += (s, a) => NowaPracaSprezarkiHandler -= okno.PojawilSieNowyWykres;
             okno.Owner = this;
             okno.Show();
         }
