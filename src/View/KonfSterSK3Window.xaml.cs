@@ -149,10 +149,10 @@ namespace BrameRio.View
         {
             // Each write returns how many registers failed, and the two counts are added: 2 + 1
             // reports 3. Both writes are always attempted, even if the first has failures.
-            int bleedingRegs = 0;
-            bleedingRegs += sterownik.ZapiszRejestryKonfiguracyjne();
-            bleedingRegs += sterownik.ZapiszWylaczeniaDobowe();
-            e.Result = bleedingRegs;
+            int bledneRejestry = 0;
+            bledneRejestry += sterownik.ZapiszRejestryKonfiguracyjne();
+            bledneRejestry += sterownik.ZapiszWylaczeniaDobowe();
+            e.Result = bledneRejestry;
         }
 
 
@@ -161,14 +161,14 @@ namespace BrameRio.View
         {
             if (e.Error == null)
             {
-                var bleedingRegs = (int)e.Result;
-                if (bleedingRegs == 0)
+                var bledneRejestry = (int)e.Result;
+                if (bledneRejestry == 0)
                 {
                     MessageBox.Show(string.Format("Poprawnie zapisano wszystkie rejestry"), "Zapis", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 else
                 {
-                    MessageBox.Show(string.Format("Nie udało się zapisać {0} rejestrów", bleedingRegs), "Zapis", MessageBoxButton.OK, MessageBoxImage.Information);
+                    MessageBox.Show(string.Format("Nie udało się zapisać {0} rejestrów", bledneRejestry), "Zapis", MessageBoxButton.OK, MessageBoxImage.Information);
 
                 }
             }
@@ -187,9 +187,9 @@ namespace BrameRio.View
         {
             // This is attached through the TextBox style. Selecting all on focus lets a typed
             // value replace the old one.
-            var operacja = e.OriginalSource as TextBox;
-            if (operacja != null)
-                operacja.SelectAll();
+            var poleTekstowe = e.OriginalSource as TextBox;
+            if (poleTekstowe != null)
+                poleTekstowe.SelectAll();
         }
     }
 
