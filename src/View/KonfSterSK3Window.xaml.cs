@@ -164,7 +164,7 @@ namespace BrameRio.View
                 var bledneRejestry = (int)e.Result;
                 if (bledneRejestry == 0)
                 {
-                    MessageBox.Show(string.Format("Poprawnie zapisano wszystkie rejestry"), "Zapis", MessageBoxButton.OK, MessageBoxImage.Information);
+                    MessageBox.Show("Poprawnie zapisano wszystkie rejestry", "Zapis", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 else
                 {
