@@ -97,12 +97,12 @@ namespace BrameRio.View
         {
 
             var rbtn = new RadioButton[] { rbt2400, rbt4800, rbt9600, rbt19200 };
-            var bdrate2 = new int[] { 2400, 4800, 9600, 19200 };
+            var predkosci = new int[] { 2400, 4800, 9600, 19200 };
             for (int i = 0; i < rbtn.Length; ++i)
             {
                 // If no button is checked, the stored baud rate stays unchanged.
                 if (rbtn[i].IsChecked == true)
-                    Konfiguracja.Baudrate = bdrate2[i];
+                    Konfiguracja.Baudrate = predkosci[i];
             }
 
 
