@@ -87,12 +87,12 @@ namespace BrameRio.View
             // The view is fitted first, then the restriction is added with bounds 0 and 5, which
             // bracket the labelled ticks 1–4.
             plotter.FitToView();
-            double xMin = 0;
-            double xMax = 5;
+            double yMin = 0;
+            double yMax = 5;
 
             plotter.Viewport.Restrictions.Add(new WymuszenieOspionowaRestriction(
-                            xMin,
-                            xMax));
+                            yMin,
+                            yMax));
             plotter.Viewport.UzyjWidoczneSekundy = true;
         }
 
