@@ -8,31 +8,31 @@ namespace BrameRio.Helpers
     /// </summary>
     public class ZoomInRestriction : ViewportRestrictionBase
     {
-        private double _miny;
-        private double _maxy;
+        private double _minSzerokosc;
+        private double _maxSzerokosc;
 
-        public ZoomInRestriction(double miny, double maxy)
+        public ZoomInRestriction(double minSzerokosc, double maxSzerokosc)
         {
-            _miny = miny;
-            _maxy = maxy;
+            _minSzerokosc = minSzerokosc;
+            _maxSzerokosc = maxSzerokosc;
         }
         
         /// <summary>
-        /// Despite the parameter names, the limits clamp the visible X span, meaning the time width
-        /// of the zoom, not the Y axis.
+        /// The limits clamp the visible X span, meaning the time width of the zoom, not the Y
+        /// axis.
         /// </summary>
         public override Rect Apply(Rect oldDataRect, Rect newDataRect, Viewport2D viewport)
         {
-            if (newDataRect.Width < _miny)
+            if (newDataRect.Width < _minSzerokosc)
             {
                 // Only the width is changed; X stays fixed, so clamping grows or shrinks the view
                 // from its left edge.
-                newDataRect.Width = _miny;
+                newDataRect.Width = _minSzerokosc;
             }
             else
-                if (newDataRect.Width > _maxy)
+                if (newDataRect.Width > _maxSzerokosc)
                 {
-                    newDataRect.Width = _maxy;
+                    newDataRect.Width = _maxSzerokosc;
                 }
             return newDataRect;
         }
