@@ -697,29 +697,29 @@ namespace BrameRio.Model
             // before ProgKrytyczny, because those two are stored relative to them. An out-of-range
             // register value throws from the setter, and properties assigned before it keep their
             // new values.
-            ProgZalaczania = (double)Rejestry[0] / 10.0;
-            ProgWylaczania = (double)Rejestry[1] / 10.0;
+            ProgZalaczania = Rejestry[0] / 10.0;
+            ProgWylaczania = Rejestry[1] / 10.0;
             LiczbaSprezarek = Rejestry[2];
             CzasZmianySprezarkiWiodacej = Rejestry[3];
             ZalaczeniePomocniczePoCzasie = Rejestry[4];
             // Register 5 holds the help threshold as a drop below the cut-out pressure. Example:
             // cut-out 7.0 and register 5 = 8 give 6.2.
-            ProgPomocy = ProgWylaczania - (double)Rejestry[5] / 10.0;
+            ProgPomocy = ProgWylaczania - Rejestry[5] / 10.0;
             // Register 6 counts in 5-second steps: 12 becomes 60.
             CzasOdciazenia = Rejestry[6] * 5;
             CzasRozruchu = Rejestry[7];
             TrybPracy = Rejestry[8];
-            ZakresPomiaru = (double)Rejestry[9] / 10.0;
+            ZakresPomiaru = Rejestry[9] / 10.0;
             // Register 11 is the drop below the cut-in pressure. Passing cut-in minus drop makes
             // the setter store exactly that drop.
-            ProgKrytyczny = ProgZalaczania - (double)Rejestry[11] / 10.0;
+            ProgKrytyczny = ProgZalaczania - Rejestry[11] / 10.0;
             ZalaczenieKrytycznePoCzasie = Rejestry[12];
-            ProgP1 = (double)Rejestry[13] / 10.0;
-            ProgP2 = (double)Rejestry[14] / 10.0;
-            ProgP3 = (double)Rejestry[15] / 10.0;
-            ProgP4 = (double)Rejestry[16] / 10.0;
+            ProgP1 = Rejestry[13] / 10.0;
+            ProgP2 = Rejestry[14] / 10.0;
+            ProgP3 = Rejestry[15] / 10.0;
+            ProgP4 = Rejestry[16] / 10.0;
             FunkcjaDoba = Rejestry[18];
-            ProgMinimum = (double)Rejestry[19] / 10.0;
+            ProgMinimum = Rejestry[19] / 10.0;
             RotacjaSprezarekPomocniczych = Convert.ToBoolean(Rejestry[33]);
             ZalaczPomocZPriorytetem = Convert.ToBoolean(Rejestry[34]);
             NumerSprezarkiWiodacej = Rejestry[35] & 0xFF;
@@ -770,7 +770,7 @@ namespace BrameRio.Model
                 LicznikKaskady = Rejestry[9];
             else
                 LicznikKaskady = Rejestry[11];
-            Cisnienie = (double)Rejestry[12] / 10.0;
+            Cisnienie = Rejestry[12] / 10.0;
             ZalaczoneSprezarki = Rejestry[13];
             RejestrAlarmu = Rejestry[14];
 
@@ -879,7 +879,7 @@ namespace BrameRio.Model
                 if (Wartosc == 0x09)
                     WylaczenieDzien[i] = 0x00;
                 else
-                    WylaczenieDzien[i] = (int)Wartosc;
+                    WylaczenieDzien[i] = Wartosc;
             }
 
             return Wynik;
