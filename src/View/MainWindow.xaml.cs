@@ -110,7 +110,6 @@ namespace BrameRio.View
                 }
             }
 
-            TbxOdswiezanie.Text = "300";
             plotterPraca.LegendVisible = false;
             // Y values 1 to 4 are the rows written by AktualizacjaKolekcjiPracySprezarek
             // (compressor i at i + 1). Every other tick is left blank.
